@@ -32,6 +32,7 @@ namespace Ixdalin.Events.Infrastructure
             /// types.
             /// </summary>
             public Task<TResponse> Send<TResponse>(IRequest<TResponse> request, CancellationToken cancellationToken = default(CancellationToken)) => Task.FromResult(default(TResponse));
+            public Task<object> Send(object request, CancellationToken cancellationToken = default(CancellationToken)) => Task.FromResult(default(object));
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixdalin.Events.Domain.AggregatesModel.EventsAggregate;
-using Ixdalin.Events.Domain.Seedwork;
 using Ixdalin.Events.Infrastructure;
 using MediatR;
 

@@ -1,0 +1,11 @@
+using System;
+
+namespace Ixdalin.Events.Domain.Exceptions
+{
+    public class EventsDomainException : Exception
+    {
+        public EventsDomainException(string message) : base(message)
+        {
+        }
+    }
+}
