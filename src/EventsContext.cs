@@ -45,6 +45,13 @@ namespace Ixdalin.Events.Infrastructure
                 // entities as unchanged afterwards.
                 await SaveChangesAsync(true, cancellationToken);
 
+                // The gathered events are cleared from the entities that stay tracked, so a later
+                // save does not publish them again.
+                foreach (var entry in ChangeTracker.Entries<Entity>())
+                {
+                    entry.Entity.ClearDomainEvents();
+                }
+
                 // Publishing runs only after a successful save, so handlers never see events for
                 // rows that were not written.
                 await _mediator.PublishAsync(domainEvents);

@@ -39,6 +39,11 @@ namespace Ixdalin.Events.Infrastructure.Tests
 
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal("1", Assert.Single(_published).ExternId);
+
+                // A later save on the same context does not publish the event again.
+                first.Text = "changed";
+                Assert.Equal(DomainResponse.Success, await repository.UnitOfWork.SaveEntitiesAsync());
+                Assert.Single(_published);
             }
 
             using (var context = NewContext())

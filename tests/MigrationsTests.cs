@@ -11,7 +11,8 @@ namespace Ixdalin.Events.Infrastructure.Tests
         {
             using var context = new EventsContextDesignFactory().CreateDbContext(new string[0]);
 
-            var script = context.GetService<IMigrator>().GenerateScript();
+            var migrator = context.GetService<IMigrator>();
+            var script = migrator.GenerateScript();
 
             // Each migration's own statement, then its history row, in the order they were made.
             var expected = new[]
@@ -24,7 +25,7 @@ namespace Ixdalin.Events.Infrastructure.Tests
                 "N'20191217150736_ExternId'",
                 "ALTER COLUMN [ExternId] nvarchar(64) NOT NULL",
                 "N'20191217152139_ExternIdType'",
-                "ADD [DomainId] nvarchar(8) NOT NULL DEFAULT N'ACE'",
+                "EXEC sp_rename N'[event].[events].[Domain]', N'DomainId', 'COLUMN'",
                 "N'20191218093050_DomainId'",
             };
             var position = 0;
@@ -34,6 +35,11 @@ namespace Ixdalin.Events.Infrastructure.Tests
                 Assert.True(found >= 0, $"'{statement}' missing or out of order");
                 position = found;
             }
+
+            // Reverting DomainId renames the column back, so each row keeps its domain.
+            var down = migrator.GenerateScript("DomainId", "ExternIdType");
+            Assert.Contains("EXEC sp_rename N'[event].[events].[DomainId]', N'Domain', 'COLUMN'", down);
+            Assert.DoesNotContain("DROP COLUMN", down);
         }
     }
 }

@@ -18,5 +18,10 @@ namespace Ixdalin.Events.Domain.Common
             _domainEvents = _domainEvents ?? new List<INotification>();
             _domainEvents.Add(eventItem);
         }
+
+        public void ClearDomainEvents()
+        {
+            _domainEvents?.Clear();
+        }
     }
 }

@@ -16,13 +16,13 @@ namespace Ixdalin.Events.Infrastructure.Migrations
     public class DomainId : Migration
     {
         /// <summary>
-        /// The column is dropped and added rather than renamed, so every existing domain value is
-        /// lost and each row gets the default "ACE".
+        /// The column is renamed in place, so every row keeps its domain value and the "ACE"
+        /// default stays on the column.
         /// </summary>
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // Both indexes that reference Domain have to be dropped first; SQL Server refuses to
-            // drop a column that an index still uses.
+            // Both indexes that reference Domain are dropped first and recreated after the rename,
+            // so their names match the new column as the snapshot expects.
             migrationBuilder.DropIndex(
                 name: "IX_events_Domain",
                 schema: "event",
@@ -33,22 +33,11 @@ namespace Ixdalin.Events.Infrastructure.Migrations
                 schema: "event",
                 table: "events");
 
-            // From here on the stored domain of each row is gone; any non-default values must be
-            // copied elsewhere beforehand if they matter.
-            migrationBuilder.DropColumn(
+            migrationBuilder.RenameColumn(
                 name: "Domain",
                 schema: "event",
-                table: "events");
-
-            // The non-null default is what lets the column be added to a table that already has
-            // rows.
-            migrationBuilder.AddColumn<string>(
-                name: "DomainId",
-                schema: "event",
                 table: "events",
-                maxLength: 8,
-                nullable: false,
-                defaultValue: "ACE");
+                newName: "DomainId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_events_DomainId",
@@ -56,9 +45,8 @@ namespace Ixdalin.Events.Infrastructure.Migrations
                 table: "events",
                 column: "DomainId");
 
-            // Because every row now shares the same DomainId, this unique index only builds if
-            // ExternId is unique on its own, which the separate unique ExternId index already
-            // guarantees.
+            // The pairs are the ones the dropped Domain index held unique, so this index builds on
+            // a populated table.
             migrationBuilder.CreateIndex(
                 name: "IX_events_DomainId_ExternId",
                 schema: "event",
@@ -68,8 +56,8 @@ namespace Ixdalin.Events.Infrastructure.Migrations
         }
 
         /// <summary>
-        /// Mirrors Up in reverse: indexes first, then the column swap, then the indexes on the
-        /// restored column.
+        /// Mirrors Up in reverse: indexes first, then the rename back, then the indexes on the
+        /// restored column; no domain value is lost.
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
@@ -83,21 +71,11 @@ namespace Ixdalin.Events.Infrastructure.Migrations
                 schema: "event",
                 table: "events");
 
-            // Reverting also discards the stored domain values and resets every row to "ACE".
-            migrationBuilder.DropColumn(
+            migrationBuilder.RenameColumn(
                 name: "DomainId",
                 schema: "event",
-                table: "events");
-
-            // The explicit nvarchar(8) type reproduces the column exactly as it was before Up ran.
-            migrationBuilder.AddColumn<string>(
-                name: "Domain",
-                schema: "event",
                 table: "events",
-                type: "nvarchar(8)",
-                maxLength: 8,
-                nullable: false,
-                defaultValue: "ACE");
+                newName: "Domain");
 
             migrationBuilder.CreateIndex(
                 name: "IX_events_Domain",
