@@ -19,7 +19,7 @@ namespace Ixdalin.Events.Infrastructure.EntityConfigurations
         public void Configure(EntityTypeBuilder<AmsEvent> builder)
         {
             // configure table
-            builder.ToTable("events", "event");
+            builder.ToTable("events", EventsContext.DefaultSchema);
 
             // entity framework core requires a PrimaryKey
             builder.HasKey(ev => ev.Id);
@@ -145,7 +145,7 @@ namespace Ixdalin.Events.Infrastructure.EntityConfigurations
             // Sets the HiLo sequence by name and schema; these must match the eventseq sequence in
             // the event schema.
             builder.Property(e => e.Id)
-                .UseHiLo("eventseq", "event");
+                .UseHiLo("eventseq", EventsContext.DefaultSchema);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Ixdalin.Events.Infrastructure.EntityConfigurations
     {
         public void Configure(EntityTypeBuilder<ClientRequest> requestConfiguration)
         {
-            requestConfiguration.ToTable("requests", "event");
+            requestConfiguration.ToTable("requests", EventsContext.DefaultSchema);
 
             //Set key for entity
             requestConfiguration.HasKey(clientRequest => clientRequest.Id);
