@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixdalin.Events.Domain.AggregatesModel.EventsAggregate;
@@ -13,7 +14,7 @@ namespace Ixdalin.Events.Infrastructure.Extensions
         /// Publishes all notifications at once and completes when every handler has finished; an
         /// empty sequence completes immediately.
         /// </summary>
-        public static Task PublishAsync(this IMediator mediator, System.Collections.Generic.IEnumerable<INotification> domainEvents)
+        public static Task PublishAsync(this IMediator mediator, IEnumerable<INotification> domainEvents)
         {
             if (mediator == null)
             {
